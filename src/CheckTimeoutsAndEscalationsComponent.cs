@@ -14,7 +14,6 @@ using LogicBase.Core.Data.DataTypes;
 using LogicBase.Core.Data.TypeEditors;
 using LogicBase.Core.Utilities.PropertySheets;
 using LogicBase.Core.Utilities.DynamicType;
-using LogicBase.Framework.SmartResolvers;
 using LogicBase.Components.Default.Security;
 
 namespace MyServiceDynamicService {

@@ -12,7 +12,6 @@ namespace MyServiceDynamicService
     using LogicBase.Core.Data;
     using LogicBase.Core.Data.DataTypes;
     using LogicBase.Core.Utilities;
-    using LogicBase.Core.Utilities.PropertyConverters;
     using LogicBase.Core.Utilities.PropertySheets;
     using LogicBase.Core.Utilities.DynamicType;
     using LogicBase.Core.PropertySheets;

@@ -7,7 +7,6 @@ namespace MyServiceDynamicService
     using System.Security.Cryptography.X509Certificates;
     using LogicBase.Core;
     using LogicBase.Framework;
-    using LogicBase.Core.Attributes;
     using LogicBase.Core.PropertySheets;
     using LogicBase.Core.Utilities.PropertySheets;
     using LogicBase.Core.Data.TypeEditors;
