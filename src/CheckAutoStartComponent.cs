@@ -275,16 +275,17 @@ namespace MyServiceDynamicService {
                 service.Url = url;
                 service.Timeout = timeout;
                 if ((this.useClientCertificate == true)) {
-                    System.Security.Cryptography.X509Certificates.X509Store certStore = new System.Security.Cryptography.X509Certificates.X509Store(this.StoreName, this.StoreLocation);
-                    certStore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
-                    // Passing true keeps only valid certificates, so one that fails chain
-                    // validation throws the not-found error below. When several match, the first
-                    // is used.
-                    System.Security.Cryptography.X509Certificates.X509Certificate2Collection certCollection = certStore.Certificates.Find(this.FindType, this.FindValue.GetValue(data), true);
-                    if ((certCollection.Count < 1)) {
-                        throw new Exception("Client Certificate is not found!");
+                    using (System.Security.Cryptography.X509Certificates.X509Store certStore = new System.Security.Cryptography.X509Certificates.X509Store(this.StoreName, this.StoreLocation)) {
+                        certStore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+                        // Passing true keeps only valid certificates, so one that fails chain
+                        // validation throws the not-found error below. When several match, the first
+                        // is used.
+                        System.Security.Cryptography.X509Certificates.X509Certificate2Collection certCollection = certStore.Certificates.Find(this.FindType, this.FindValue.GetValue(data), true);
+                        if ((certCollection.Count < 1)) {
+                            throw new Exception("Client Certificate is not found!");
+                        }
+                        service.ClientCertificates.Add(certCollection[0]);
                     }
-                    service.ClientCertificates.Add(certCollection[0]);
                 }
                 bool retVal = service.CheckAutoStart();
                 // This local hides the Result property; this.Result on the next line is still the

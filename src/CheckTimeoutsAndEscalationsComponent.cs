@@ -358,15 +358,16 @@ namespace MyServiceDynamicService {
 
 
    if (this.useClientCertificate) {
-          System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName, StoreLocation);
-          store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
-          // Only certificates that currently validate are matched, because of the final true
-          // argument.
-          System.Security.Cryptography.X509Certificates.X509Certificate2Collection cert = store.Certificates.Find(FindType, (this.FindValue.GetValue(data)), true);
-          if (cert.Count < 1)
-            throw new System.Exception ("Client Certificate is not found!");
-          // When several certificates match, the first one is used.
-          proxy.ClientCertificates.Add(cert[0]);
+          using (System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName, StoreLocation)) {
+            store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+            // Only certificates that currently validate are matched, because of the final true
+            // argument.
+            System.Security.Cryptography.X509Certificates.X509Certificate2Collection cert = store.Certificates.Find(FindType, (this.FindValue.GetValue(data)), true);
+            if (cert.Count < 1)
+              throw new System.Exception ("Client Certificate is not found!");
+            // When several certificates match, the first one is used.
+            proxy.ClientCertificates.Add(cert[0]);
+          }
         }
 
 

@@ -446,16 +446,17 @@ namespace MyServiceDynamicService {
 
 
    if (this.useClientCertificate) {
-          // The store is opened read-only and is not closed here.
-          System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName, StoreLocation);
-          store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
-          // The final true passes only certificates that currently validate, so an expired or
-          // untrusted certificate counts as not found.
-          System.Security.Cryptography.X509Certificates.X509Certificate2Collection cert = store.Certificates.Find(FindType, (this.FindValue.GetValue(data)), true);
-          if (cert.Count < 1)
-            throw new System.Exception ("Client Certificate is not found!");
-          // When several certificates match, only the first is attached.
-          proxy.ClientCertificates.Add(cert[0]);
+          // The store is opened read-only and closed again when the block is left.
+          using (System.Security.Cryptography.X509Certificates.X509Store store = new System.Security.Cryptography.X509Certificates.X509Store(StoreName, StoreLocation)) {
+            store.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+            // The final true passes only certificates that currently validate, so an expired or
+            // untrusted certificate counts as not found.
+            System.Security.Cryptography.X509Certificates.X509Certificate2Collection cert = store.Certificates.Find(FindType, (this.FindValue.GetValue(data)), true);
+            if (cert.Count < 1)
+              throw new System.Exception ("Client Certificate is not found!");
+            // When several certificates match, only the first is attached.
+            proxy.ClientCertificates.Add(cert[0]);
+          }
         }
 
 

@@ -335,17 +335,19 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 				service.Timeout =timeout;
                 if (useClientCertificate)
 				{
-					// The store is opened read-only and is not closed in the shown code.
-					X509Store store = new X509Store(StoreName, StoreLocation);
-					store.Open(OpenFlags.ReadOnly);
-					// The true argument keeps only certificates that pass chain validation, so an
-					// expired or untrusted certificate counts as not found. Only the first match
-					// is attached when several qualify.
-					X509Certificate2Collection certs = store.Certificates.Find(FindType,FindValue.GetValue(data),true);
-					// The error is thrown inside the try, so it is logged by the catch below and
-					// then rethrown to the caller.
-					if(certs.Count<1) throw new Exception("Client Certificate is not found!");
-					service.ClientCertificates.Add(certs[0]);
+					// The store is opened read-only and closed again when the block is left.
+					using (X509Store store = new X509Store(StoreName, StoreLocation))
+					{
+						store.Open(OpenFlags.ReadOnly);
+						// The true argument keeps only certificates that pass chain validation, so an
+						// expired or untrusted certificate counts as not found. Only the first match
+						// is attached when several qualify.
+						X509Certificate2Collection certs = store.Certificates.Find(FindType,FindValue.GetValue(data),true);
+						// The error is thrown inside the try, so it is logged by the catch below and
+						// then rethrown to the caller.
+						if(certs.Count<1) throw new Exception("Client Certificate is not found!");
+						service.ClientCertificates.Add(certs[0]);
+					}
 				}
 
 				String _ExecuteComponentResult = service.Execute(v_betreff);

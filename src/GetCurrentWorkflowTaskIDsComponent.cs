@@ -365,16 +365,17 @@ namespace MyServiceDynamicService {
                 service.Url = url;
                 service.Timeout = timeout;
                 if ((this.useClientCertificate == true)) {
-                    System.Security.Cryptography.X509Certificates.X509Store certStore = new System.Security.Cryptography.X509Certificates.X509Store(this.StoreName, this.StoreLocation);
-                    certStore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
-                    // The last argument true keeps only certificates that pass chain validation,
-                    // so an expired or untrusted match counts as not found.
-                    System.Security.Cryptography.X509Certificates.X509Certificate2Collection certCollection = certStore.Certificates.Find(this.FindType, this.FindValue.GetValue(data), true);
-                    if ((certCollection.Count < 1)) {
-                        throw new Exception("Client Certificate is not found!");
+                    using (System.Security.Cryptography.X509Certificates.X509Store certStore = new System.Security.Cryptography.X509Certificates.X509Store(this.StoreName, this.StoreLocation)) {
+                        certStore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly);
+                        // The last argument true keeps only certificates that pass chain validation,
+                        // so an expired or untrusted match counts as not found.
+                        System.Security.Cryptography.X509Certificates.X509Certificate2Collection certCollection = certStore.Certificates.Find(this.FindType, this.FindValue.GetValue(data), true);
+                        if ((certCollection.Count < 1)) {
+                            throw new Exception("Client Certificate is not found!");
+                        }
+                        // When several certificates match, only the first is attached.
+                        service.ClientCertificates.Add(certCollection[0]);
                     }
-                    // When several certificates match, only the first is attached.
-                    service.ClientCertificates.Add(certCollection[0]);
                 }
                 string[] retVal = service.GetCurrentWorkflowTaskIDs(workflowTrackingId);
                 // A null reply leaves the result variable untouched when CanReturnNull is true.

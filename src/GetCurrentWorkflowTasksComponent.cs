@@ -362,23 +362,25 @@ namespace MyServiceDynamicService
 
                 if (useClientCertificate)
                 {
-                    X509Store certStore = new X509Store(StoreName, StoreLocation);
-                    certStore.Open(OpenFlags.ReadOnly);
-                    // The last argument limits the search to certificates that pass chain
-                    // validation. A certificate that exists in the store but fails validation
-                    // produces the "not found" exception below.
-                    X509Certificate2Collection certCollection = certStore.Certificates.Find(
-                                                FindType,
-                                                FindValue.GetValue(data),
-                                                true);
-                    // An empty collection stops the call before any request is sent, rather than
-                    // contacting the service without a certificate.
-                    if (certCollection.Count < 1)
-                        throw new Exception("Client Certificate is not found!");
-                    // Only the first match is attached. When the find value matches several
-                    // certificates, which one is used depends on the order the store returns them
-                    // in.
-                    service.ClientCertificates.Add(certCollection[0]);
+                    using (X509Store certStore = new X509Store(StoreName, StoreLocation))
+                    {
+                        certStore.Open(OpenFlags.ReadOnly);
+                        // The last argument limits the search to certificates that pass chain
+                        // validation. A certificate that exists in the store but fails validation
+                        // produces the "not found" exception below.
+                        X509Certificate2Collection certCollection = certStore.Certificates.Find(
+                                                    FindType,
+                                                    FindValue.GetValue(data),
+                                                    true);
+                        // An empty collection stops the call before any request is sent, rather than
+                        // contacting the service without a certificate.
+                        if (certCollection.Count < 1)
+                            throw new Exception("Client Certificate is not found!");
+                        // Only the first match is attached. When the find value matches several
+                        // certificates, which one is used depends on the order the store returns them
+                        // in.
+                        service.ClientCertificates.Add(certCollection[0]);
+                    }
                 }
 
                 WorkflowTaskResult[] resultObj = service.GetCurrentWorkflowTasks(workflowTrackingId);

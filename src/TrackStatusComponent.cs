@@ -440,18 +440,20 @@ namespace MyServiceDynamicService
                     
                     if (useClientCertificate)
                     {
-                        // The store is opened read-only and is never closed in this method.
-                        X509Store store = new X509Store(StoreName, StoreLocation);
-                        store.Open(OpenFlags.ReadOnly);
-                        
-                        // The final true limits the search to valid certificates, so an expired or
-                        // untrusted match is not found. Only the first match is attached.
-                        X509Certificate2Collection findResults = store.Certificates.Find(FindType, FindValue.GetValue(data), true);
-                        if (findResults.Count < 1)
+                        // The store is opened read-only and closed again when the block is left.
+                        using (X509Store store = new X509Store(StoreName, StoreLocation))
                         {
-                            throw new Exception("Client Certificate is not found!");
+                            store.Open(OpenFlags.ReadOnly);
+                            
+                            // The final true limits the search to valid certificates, so an expired or
+                            // untrusted match is not found. Only the first match is attached.
+                            X509Certificate2Collection findResults = store.Certificates.Find(FindType, FindValue.GetValue(data), true);
+                            if (findResults.Count < 1)
+                            {
+                                throw new Exception("Client Certificate is not found!");
+                            }
+                            proxy.ClientCertificates.Add(findResults[0]);
                         }
-                        proxy.ClientCertificates.Add(findResults[0]);
                     }
 
                     // When the input usage is ValueTypeNotSet, wfID is null here, so the service
