@@ -194,7 +194,7 @@ namespace MyServiceDynamicService {
                         && ((((object)(this._FindValue) == null) 
                                     || (this._FindValue.IsFilledIn() == false))))) {
                 reasons.Add(
-                    new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.NoRun, 
+                    new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.Error, 
                             "FindValue"));
             }
             return reasons.GetInvalidReasons();

@@ -226,7 +226,7 @@ namespace MyServiceDynamicService {
 
       if (useClientCertificate) {
         if ((FindValue == null) || !FindValue.IsFilledIn()) {
-          result.Add(new InvalidReason(this, "Client Certificate not set", BreakLevel.ImportantComponentProperty, new [] {"FindValue"}));
+          result.Add(new InvalidReason(this, "Client Certificate not set", BreakLevel.Error, new [] {"FindValue"}));
         }
       }
 

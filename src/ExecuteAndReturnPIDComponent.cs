@@ -45,7 +45,7 @@ namespace MyServiceDynamicService {
     private System.Security.Cryptography.X509Certificates.X509FindType _FindType = System.Security.Cryptography.X509Certificates.X509FindType.FindBySubjectName;
     private VariableOrValueDataType _FindValue = new VariableOrValueDataType(typeof(System.String));
     // used fields
-    private WebParamUsageType _usage_Input_v_betreff = WebParamUsageType.EmptyString;
+    private WebParamUsageType _usage_Input_v_betreff = WebParamUsageType.Optional;
     private VariableOrValueDataType _v_betreff = new VariableOrValueDataType(typeof(string));
 
     // used fields (output parameters)
@@ -261,22 +261,22 @@ namespace MyServiceDynamicService {
 
       if (useClientCertificate) {
         if ((FindValue == null) || !FindValue.IsFilledIn()) {
-          result.Add(new InvalidReason(this, "Client Certificate not set", BreakLevel.ImportantComponentProperty, new [] {"FindValue"}));
+          result.Add(new InvalidReason(this, "Client Certificate not set", BreakLevel.Error, new [] {"FindValue"}));
         }
       }
 
-        // An unfilled subject blocks the component only in Variable mode; in EmptyString mode it
-        // is just a non-important notice, and Ignore gives no message.
+        // An unfilled subject blocks the component only in MustBeFilledIn mode; in Optional mode it
+        // is just a warning, and Ignore gives no message.
         if (!this._v_betreff.IsFilledIn())
                 {
 
                     switch (_usage_Input_v_betreff)
                     {
-                        case WebParamUsageType.Variable:
+                        case WebParamUsageType.MustBeFilledIn:
                           result.Add(new InvalidReason(this, "'v_betreff' must be filled in", new string[] { nameof(v_betreff) }));
                           break;
-                        case (WebParamUsageType.EmptyString):
-                          result.Add(new InvalidReason(this, "'v_betreff' is empty", BreakLevel.NonImportant, new string[] { nameof(v_betreff) }));
+                        case (WebParamUsageType.Optional):
+                          result.Add(new InvalidReason(this, "'v_betreff' is empty", BreakLevel.Warning, new string[] { nameof(v_betreff) }));
                           break;
                         default:
                             break;

@@ -56,7 +56,7 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
             }
         }
 
-		WebParamUsageType _usage_Input_v_betreff = WebParamUsageType.Builtin;
+		WebParamUsageType _usage_Input_v_betreff = WebParamUsageType.Optional;
 		[PropertyEditor(typeof(RadioButtonGroup))]
 		[System.ComponentModel.Category("input params")]
 		[System.ComponentModel.DisplayName("v_betreff")]
@@ -67,7 +67,7 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 		}
 
 		VariableOrValueDataType _v_betreff = new VariableOrValueDataType(typeof(string));
-        [HideIfValueIs("Usage_Input_v_betreff", WebParamUsageType.Ignored)]
+        [HideIfValueIs("Usage_Input_v_betreff", WebParamUsageType.Ignore)]
         [VariableType(typeof(string), false)]
 		[System.ComponentModel.Category("inputs")]
         public VariableOrValueDataType v_betreff { 
@@ -188,22 +188,22 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 			// is flagged at design time rather than failing only at run time.
 			if(useClientCertificate &&(_FindValue==null || !_FindValue.IsFilledIn()))
 			{
-				invalidReasons.Add(new InvalidReason(this,"Client Certificate not set", BreakLevel.Low, "FindValue"));
+				invalidReasons.Add(new InvalidReason(this,"Client Certificate not set", BreakLevel.Error, "FindValue"));
 			}
 			
-			// An empty subject is an error only for Constant usage; for Builtin it is reported at
-			// BreakLevel.None, and for Ignored it is not reported at all because the value is
+			// An empty subject is an error only for MustBeFilledIn usage; for Optional it is reported at
+			// BreakLevel.Warning, and for Ignore it is not reported at all because the value is
 			// never sent.
 			bool ok = this._v_betreff.IsFilledIn();
 			if(!ok)
 			{
-				if (this._usage_Input_v_betreff == WebParamUsageType.Constant)
+				if (this._usage_Input_v_betreff == WebParamUsageType.MustBeFilledIn)
 				{ 
 					invalidReasons.Add(new InvalidReason(this, "'v_betreff' must be filled in", "v_betreff")); 
 				}			 
-				else if (this._usage_Input_v_betreff == WebParamUsageType.Builtin)
+				else if (this._usage_Input_v_betreff == WebParamUsageType.Optional)
 				{ 
-					invalidReasons.Add(new InvalidReason(this,"'v_betreff' is empty", BreakLevel.None, "v_betreff"));
+					invalidReasons.Add(new InvalidReason(this,"'v_betreff' is empty", BreakLevel.Warning, "v_betreff"));
 				}
 			}
 				
@@ -243,7 +243,7 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
             if (stream.ContainsValue("_canReturnNull"))
                 _canReturnNull = stream.GetBoolean("_canReturnNull");
             _Result = (string)stream.GetValue("_Result", typeof(string));
-            // Without this check, a flow saved before the usage setting existed keeps the Builtin
+            // Without this check, a flow saved before the usage setting existed keeps the Optional
             // default set in the field initializer.
             if (stream.ContainsValue("_usage_Input_v_betreff"))
             
@@ -287,9 +287,9 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 				object defaultNull = null;
 				
                 string v_betreff = (string)this.v_betreff.GetValue(data);
-                // For Ignored usage the configured value is replaced with null before the call. A
+                // For Ignore usage the configured value is replaced with null before the call. A
                 // value-type parameter could not hold null, which is why that case throws.
-                if (_usage_Input_v_betreff != WebParamUsageType.Ignored)
+                if (_usage_Input_v_betreff != WebParamUsageType.Ignore)
                 {
                     if (IsDebugEnabled)
                     {
@@ -305,7 +305,7 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
                 }
                 else
                 {
-                    //WebParamUsageType.Ignored
+                    //WebParamUsageType.Ignore
                     if (typeof(string).IsValueType) throw new Exception("ValueType webparam cannot be ignored");
                     v_betreff = (string)defaultNull;
                 }

@@ -32,7 +32,7 @@ namespace MyServiceDynamicService {
         /// </summary>
         private VariableOrValueDataType _Timeout = new VariableOrValueDataType(typeof(System.Int32), 30000);
 
-        private LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.ValueFromParam;
+        private LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.Optional;
         private VariableOrValueDataType _workflowTrackingId = new VariableOrValueDataType(typeof(string));
     
         private VariableOrValueDataType _Url = new VariableOrValueDataType(typeof(string));
@@ -82,10 +82,10 @@ namespace MyServiceDynamicService {
         }
 
         /// <summary>
-        /// When the usage is ValueFromFixedParam the value box is hidden, because Run then sends
+        /// When the usage is Ignore the value box is hidden, because Run then sends
         /// null in place of whatever was entered.
         /// </summary>
-        [HideIfValueIs("Usage_Input_workflowTrackingId", LogicBase.Framework.WebParamUsageType.ValueFromFixedParam)]
+        [HideIfValueIs("Usage_Input_workflowTrackingId", LogicBase.Framework.WebParamUsageType.Ignore)]
         [VariableType(typeof(string), false, false)]
         // Context of 'inputs'
         [Category("inputs")]
@@ -217,8 +217,8 @@ namespace MyServiceDynamicService {
 
         /// <summary>
         /// Certificate lookup needs a FindValue, so turning on UseClientCertificate without one
-        /// blocks running (NoRun). An empty tracking ID is an error only for DefaultValue usage and
-        /// a minor error for ValueFromParam.
+        /// blocks running (Error). An empty tracking ID is an error only for MustBeFilledIn usage and
+        /// a warning for Optional.
         /// </summary>
         protected override LogicBase.Framework.InvalidReason[] RunValidation() {
             LogicBase.Framework.InvalidReasonsList reasons = new LogicBase.Framework.InvalidReasonsList();
@@ -226,19 +226,19 @@ namespace MyServiceDynamicService {
                         && ((((object)(this._FindValue) == null) 
                                     || (this._FindValue.IsFilledIn() == false))))) {
                 reasons.Add(
-                    new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.NoRun, 
+                    new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.Error, 
                             "FindValue"));
             }
             if ((this._workflowTrackingId.IsFilledIn() == false)) {
-                if ((this._usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.DefaultValue)) {
+                if ((this._usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.MustBeFilledIn)) {
                     reasons.Add(
                         new LogicBase.Framework.InvalidReason(this, "\'workflowTrackingId\' must be filled in", 
                                 "workflowTrackingId"));
                 }
                 else {
-                    if ((this._usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.ValueFromParam)) {
+                    if ((this._usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.Optional)) {
                         reasons.Add(
-                            new LogicBase.Framework.InvalidReason(this, "\'workflowTrackingId\' is empty", LogicBase.Framework.BreakLevel.MinorError, 
+                            new LogicBase.Framework.InvalidReason(this, "\'workflowTrackingId\' is empty", LogicBase.Framework.BreakLevel.Warning, 
                                     "workflowTrackingId"));
                     }
                 }
@@ -321,9 +321,9 @@ namespace MyServiceDynamicService {
             try {
                 object workflowTrackingId_NOT_USED = null;
                 string workflowTrackingId = ((string)(this.workflowTrackingId.GetValue(data)));
-                // Only ValueFromFixedParam discards the configured value. Every other usage sends
+                // Only Ignore discards the configured value. Every other usage sends
                 // what was evaluated from the data, even when that is null.
-                if ((this._usage_Input_workflowTrackingId != LogicBase.Framework.WebParamUsageType.ValueFromFixedParam)) {
+                if ((this._usage_Input_workflowTrackingId != LogicBase.Framework.WebParamUsageType.Ignore)) {
                     if ((this.IsDebugEnabled == true)) {
                         if ((workflowTrackingId != null)) {
                             this.LogDebug(

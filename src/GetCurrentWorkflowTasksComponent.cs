@@ -43,9 +43,9 @@ namespace MyServiceDynamicService
             set { _Timeout = value; IsValid(true); }
         }
 
-        // Defaults to Property. In that mode an empty tracking id produces only a warning, and the
+        // Defaults to Optional. In that mode an empty tracking id produces only a warning, and the
         // value is still sent to the service.
-        LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.Property;
+        LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.Optional;
         [PropertyEditor(typeof(RadioButtonGroup))]
         [DisplayName("workflowTrackingId")]
         [Category("input params")]
@@ -185,23 +185,23 @@ namespace MyServiceDynamicService
         protected override LogicBase.Framework.InvalidReason[] RunValidation()
         {
             LogicBase.Framework.InvalidReasonsList reasons = new LogicBase.Framework.InvalidReasonsList();
-            // A client certificate with no FindValue blocks invocation through BreakInvoke.
+            // A client certificate with no FindValue is an Error, which blocks invocation.
             // Without this check, Run would fail later when FindValue.GetValue is called.
             if (useClientCertificate && !(_FindValue != null && _FindValue.IsFilledIn()))
             {
-                reasons.Add(new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.BreakInvoke, "FindValue"));
+                reasons.Add(new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.Error, "FindValue"));
             }
-            // An empty tracking id is an error only when the usage is Parameter. When the usage is
-            // Property it is reported at Warning level, and when it is Ignore it is not reported
+            // An empty tracking id is an error only when the usage is MustBeFilledIn. When the usage is
+            // Optional it is reported at Warning level, and when it is Ignore it is not reported
             // at all.
             if (!_workflowTrackingId.IsFilledIn())
             {
-                if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.Parameter)
+                if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.MustBeFilledIn)
                 {
                     reasons.Add(new LogicBase.Framework.InvalidReason(this, "'workflowTrackingId' must be filled in",
                     "workflowTrackingId"));
                 }
-                else if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.Property)
+                else if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.Optional)
                 {
                     reasons.Add(new LogicBase.Framework.InvalidReason(this, "'workflowTrackingId' is empty",
                         LogicBase.Framework.BreakLevel.Warning,

@@ -82,15 +82,14 @@ namespace MyServiceDynamicService
                 return this._usage_Input_workflowTrackingId;
                 }
             }
-            // By default the ID comes from the dynamic service parameters, and validation only
-            // warns when it is empty.
-            private LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.TakeFromDynamicServiceParams;
+            // By default the ID is optional, and validation only warns when it is empty.
+            private LogicBase.Framework.WebParamUsageType _usage_Input_workflowTrackingId = LogicBase.Framework.WebParamUsageType.Optional;
             
             /// <summary>
             /// Input workflowTrackingId. <see cref="LogicBase.Core.Data.IData">IData</see>
             /// </summary>
             [Category("inputs")]
-            [HideIfValueIs("Usage_Input_workflowTrackingId", LogicBase.Framework.WebParamUsageType.ValueTypeNotSet)]
+            [HideIfValueIs("Usage_Input_workflowTrackingId", LogicBase.Framework.WebParamUsageType.Ignore)]
             [VariableType(typeof(string), false, false)]
             public VariableOrValueDataType workflowTrackingId { 
                 set
@@ -295,7 +294,7 @@ namespace MyServiceDynamicService
                 }
                 
                 // An empty tracking ID is an error only under MustBeFilledIn. Under
-                // TakeFromDynamicServiceParams it is reported with NoBreak, so validation still
+                // Optional it is reported with Warning, so validation still
                 // passes. Any other usage adds nothing.
                 if (!this._workflowTrackingId.IsFilledIn())
                 {
@@ -304,9 +303,9 @@ namespace MyServiceDynamicService
                         invalidReasons.Add(new InvalidReason(this, "'workflowTrackingId' must be filled in", "workflowTrackingId"));
                     }
                     
-                    else if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.TakeFromDynamicServiceParams)
+                    else if (_usage_Input_workflowTrackingId == LogicBase.Framework.WebParamUsageType.Optional)
                     {
-                        invalidReasons.Add(new InvalidReason(this, "'workflowTrackingId' is empty", LogicBase.Framework.BreakLevel.NoBreak, "workflowTrackingId"));
+                        invalidReasons.Add(new InvalidReason(this, "'workflowTrackingId' is empty", LogicBase.Framework.BreakLevel.Warning, "workflowTrackingId"));
                     }
 
                 }
@@ -394,10 +393,10 @@ namespace MyServiceDynamicService
             {
                 try{
                     // The value is read before the usage check, so a variable that fails to
-                    // resolve throws even when the usage is ValueTypeNotSet.
+                    // resolve throws even when the usage is Ignore.
                     string wfID = (string)this.workflowTrackingId.GetValue(data);
                     
-                    if ((_usage_Input_workflowTrackingId != LogicBase.Framework.WebParamUsageType.ValueTypeNotSet))
+                    if ((_usage_Input_workflowTrackingId != LogicBase.Framework.WebParamUsageType.Ignore))
                     {
                         if (base.IsDebugEnabled)
                         {
@@ -456,7 +455,7 @@ namespace MyServiceDynamicService
                         }
                     }
 
-                    // When the input usage is ValueTypeNotSet, wfID is null here, so the service
+                    // When the input usage is Ignore, wfID is null here, so the service
                     // is always called with a null tracking ID in that mode.
                     WorkStatus wsdlOutput = proxy.TrackStatus(wfID);
                     // A null result leaves any earlier value under Result in the process data

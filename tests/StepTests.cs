@@ -154,24 +154,24 @@ namespace MyServiceDynamicService.Tests
         }
 
         [Theory]
-        [InlineData(typeof(ExecuteComponent), "v_betreff", WebParamUsageType.Constant, WebParamUsageType.Builtin, WebParamUsageType.Ignored)]
-        [InlineData(typeof(ExecuteAndReturnPIDComponent), "v_betreff", WebParamUsageType.Variable, WebParamUsageType.EmptyString, WebParamUsageType.Ignore)]
-        [InlineData(typeof(TrackStatusComponent), "workflowTrackingId", WebParamUsageType.MustBeFilledIn, WebParamUsageType.TakeFromDynamicServiceParams, WebParamUsageType.ValueTypeNotSet)]
-        [InlineData(typeof(GetCurrentWorkflowTasksComponent), "workflowTrackingId", WebParamUsageType.Parameter, WebParamUsageType.Property, WebParamUsageType.Ignore)]
-        [InlineData(typeof(GetCurrentWorkflowTaskIDsComponent), "workflowTrackingId", WebParamUsageType.DefaultValue, WebParamUsageType.ValueFromParam, WebParamUsageType.ValueFromFixedParam)]
-        public void InputUsageDecidesValidationAndWhatIsSent(Type type, string input, WebParamUsageType required, WebParamUsageType optional, WebParamUsageType ignored)
+        [InlineData(typeof(ExecuteComponent), "v_betreff")]
+        [InlineData(typeof(ExecuteAndReturnPIDComponent), "v_betreff")]
+        [InlineData(typeof(TrackStatusComponent), "workflowTrackingId")]
+        [InlineData(typeof(GetCurrentWorkflowTasksComponent), "workflowTrackingId")]
+        [InlineData(typeof(GetCurrentWorkflowTaskIDsComponent), "workflowTrackingId")]
+        public void InputUsageDecidesValidationAndWhatIsSent(Type type, string input)
         {
             AbstractSinglePathProcessComponent step = NewStep(type);
-            Assert.Equal(optional, Get(step, "Usage_Input_" + input));
-            Set(step, "Usage_Input_" + input, required);
+            Assert.Equal(WebParamUsageType.Optional, Get(step, "Usage_Input_" + input));
+            Set(step, "Usage_Input_" + input, WebParamUsageType.MustBeFilledIn);
             Assert.False(step.IsValid());
             Assert.Equal(new[] { "'" + input + "' must be filled in" }, Reasons(step));
 
-            Set(step, "Usage_Input_" + input, optional);
+            Set(step, "Usage_Input_" + input, WebParamUsageType.Optional);
             Assert.True(step.IsValid());
             Assert.Equal(new[] { "'" + input + "' is empty" }, Reasons(step));
 
-            Set(step, "Usage_Input_" + input, ignored);
+            Set(step, "Usage_Input_" + input, WebParamUsageType.Ignore);
             Assert.True(step.IsValid());
             Assert.Empty(Reasons(step));
 

@@ -56,19 +56,14 @@ namespace LogicBase.Framework
         }
     }
 
-    // Every name that breaks shares the value of Error; every notice shares the value of NoBreak.
     public enum BreakLevel
     {
-        Error = 0, NoRun = 0, BreakInvoke = 0, ImportantComponentProperty = 0, Low = 0,
-        NoBreak = 1, None = 1, NonImportant = 1, MinorError = 1, Warning = 1
+        Error, Warning
     }
 
-    // The names of one role share one value: input required, input optional, input ignored.
     public enum WebParamUsageType
     {
-        Variable = 0, Constant = 0, DefaultValue = 0, Parameter = 0, MustBeFilledIn = 0,
-        EmptyString = 1, Builtin = 1, ValueFromParam = 1, Property = 1, TakeFromDynamicServiceParams = 1,
-        Ignore = 2, Ignored = 2, ValueFromFixedParam = 2, ValueTypeNotSet = 2
+        MustBeFilledIn, Optional, Ignore
     }
 
     public class InvalidReason
