@@ -66,7 +66,7 @@ namespace MyServiceDynamicService {
     #endregion
 
     #region Variable Properties
-    [VariableType(typeof(System.Int32), hasLongType: false, hasShortType: false)]
+    [VariableType(typeof(System.Int32), isArray: false, forceOutput: false)]
     [VariableOrValueNotEmptyRuleAttribute]
     [Category("Others")]
     public VariableOrValueDataType Timeout
@@ -85,7 +85,7 @@ namespace MyServiceDynamicService {
     #endregion
 
     #region Variable Properties
-    [VariableType(typeof(System.String), hasLongType: false, hasShortType: false)]
+    [VariableType(typeof(System.String), isArray: false, forceOutput: false)]
     [VariableOrValueNotEmptyRuleAttribute]
     [Category("relative url")]
     public VariableOrValueDataType Url
@@ -195,7 +195,7 @@ namespace MyServiceDynamicService {
       }
     }
 
-    [VariableType(typeof(bool), hasLongType: false, forceOutput: true)]
+    [VariableType(typeof(bool), isArray: false, forceOutput: true)]
     [Category("outputs")]
     [StringNotEmptyRule]
     [Editor(typeof(VariableTypeEditor), typeof(UITypeEditor))]

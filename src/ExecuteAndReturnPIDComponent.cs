@@ -73,7 +73,7 @@ namespace MyServiceDynamicService {
     #endregion
 
     #region Variable Properties
-    [VariableType(typeof(System.Int32), hasLongType: false, hasShortType: false)]
+    [VariableType(typeof(System.Int32), isArray: false, forceOutput: false)]
     [VariableOrValueNotEmptyRuleAttribute]
     [Category("Others")]
     public VariableOrValueDataType Timeout
@@ -105,7 +105,7 @@ namespace MyServiceDynamicService {
       }
     }
 
-    [VariableType(typeof(string), hasLongType: false, hasShortType: false)]
+    [VariableType(typeof(string), isArray: false, forceOutput: false)]
     [HideIfValueIs("Usage_Input_v_betreff", WebParamUsageType.Ignore)]
     [Category("inputs")]
     public VariableOrValueDataType v_betreff
@@ -124,7 +124,7 @@ namespace MyServiceDynamicService {
     #endregion
 
     #region Variable Properties
-    [VariableType(typeof(System.String), hasLongType: false, hasShortType: false)]
+    [VariableType(typeof(System.String), isArray: false, forceOutput: false)]
     [VariableOrValueNotEmptyRuleAttribute]
     [Category("relative url")]
     public VariableOrValueDataType Url
@@ -234,7 +234,7 @@ namespace MyServiceDynamicService {
       }
     }
 
-    [VariableType(typeof(TrackingIDAndProcessID), hasLongType: false, forceOutput: true)]
+    [VariableType(typeof(TrackingIDAndProcessID), isArray: false, forceOutput: true)]
     [Category("outputs")]
     [StringNotEmptyRule]
     [Editor(typeof(VariableTypeEditor), typeof(UITypeEditor))]

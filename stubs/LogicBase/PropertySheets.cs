@@ -57,7 +57,7 @@ namespace LogicBase.Core.Utilities.DynamicType
     [AttributeUsage(AttributeTargets.Property)]
     public class VariableTypeAttribute : Attribute
     {
-        public VariableTypeAttribute(Type type, bool hasLongType = false, bool hasShortType = false, bool forceOutput = false)
+        public VariableTypeAttribute(Type type, bool isArray = false, bool forceOutput = false)
         {
         }
     }
