@@ -191,7 +191,7 @@ namespace MyServiceDynamicService {
         protected override LogicBase.Framework.InvalidReason[] RunValidation() {
             LogicBase.Framework.InvalidReasonsList reasons = new LogicBase.Framework.InvalidReasonsList();
             if (((this.useClientCertificate == true) 
-                        && ((((object)(this._FindValue) == null) 
+                        && (((this._FindValue == null) 
                                     || (this._FindValue.IsFilledIn() == false))))) {
                 reasons.Add(
                     new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.Error, 
@@ -288,10 +288,7 @@ namespace MyServiceDynamicService {
                     }
                 }
                 bool retVal = service.CheckAutoStart();
-                // This local hides the Result property; this.Result on the next line is still the
-                // variable name.
-                bool Result = retVal;
-                data[this.Result] = Result;
+                data[this.Result] = retVal;
                 if ((this.IsDebugEnabled == true)) {
                     this.LogDebug(data, "done!");
                 }

@@ -264,14 +264,14 @@ namespace MyServiceDynamicService {
       this._Url = (VariableOrValueDataType) stream.GetValue("_Url", typeof (VariableOrValueDataType));
       this._Timeout = (VariableOrValueDataType) stream.GetValue("_Timeout", typeof (VariableOrValueDataType));
       // Settings guarded by ContainsValue fall back to their defaults for older stored components.
-      if (stream.ContainsValue("_canReturnNull")) this._canReturnNull = (bool) stream.GetBoolean("_canReturnNull");
+      if (stream.ContainsValue("_canReturnNull")) this._canReturnNull = stream.GetBoolean("_canReturnNull");
       this._Result = (string) stream.GetValue("_Result", typeof (string));
 
-      if (stream.ContainsValue("StoreName")) this._StoreName = (System.Security.Cryptography.X509Certificates.StoreName) stream.GetValue<System.Security.Cryptography.X509Certificates.StoreName>("StoreName");
-      if (stream.ContainsValue("StoreLocation")) this._StoreLocation = (System.Security.Cryptography.X509Certificates.StoreLocation) stream.GetValue<System.Security.Cryptography.X509Certificates.StoreLocation>("StoreLocation");
-      if (stream.ContainsValue("FindType")) this._FindType = (System.Security.Cryptography.X509Certificates.X509FindType) stream.GetValue<System.Security.Cryptography.X509Certificates.X509FindType>("FindType");
-      if (stream.ContainsValue("FindValue")) this._FindValue = (VariableOrValueDataType) stream.GetValue<VariableOrValueDataType>("FindValue");
-      if (stream.ContainsValue("useClientCertificate")) this.useClientCertificate = (bool) stream.GetBoolean("useClientCertificate");
+      if (stream.ContainsValue("StoreName")) this._StoreName = stream.GetValue<System.Security.Cryptography.X509Certificates.StoreName>("StoreName");
+      if (stream.ContainsValue("StoreLocation")) this._StoreLocation = stream.GetValue<System.Security.Cryptography.X509Certificates.StoreLocation>("StoreLocation");
+      if (stream.ContainsValue("FindType")) this._FindType = stream.GetValue<System.Security.Cryptography.X509Certificates.X509FindType>("FindType");
+      if (stream.ContainsValue("FindValue")) this._FindValue = stream.GetValue<VariableOrValueDataType>("FindValue");
+      if (stream.ContainsValue("useClientCertificate")) this.useClientCertificate = stream.GetBoolean("useClientCertificate");
       if (stream.ContainsValue("_securityToken")) this._securityToken = (VariableOrValueDataType) stream.GetValue("_securityToken", typeof (VariableOrValueDataType));
     }
 
@@ -300,47 +300,23 @@ namespace MyServiceDynamicService {
 
 
 
-        string _Url = null;
-        {
-          {
-            {
-              {
-                _Url = (string) this.Url.GetValue(data);
-              }
-
-            }
-
-          }
-
-        }
+        string url = (string) this.Url.GetValue(data);
 
 
         if (this.IsDebugEnabled)
         {
-          this.LogDebug(data, $"Url = " + _Url);
+          this.LogDebug(data, "Url = " + url);
         }
 
 
 
 
-        int _Timeout1 = default(System.Int32);
-        {
-          {
-            {
-              {
-                _Timeout1 = (System.Int32) this.Timeout.GetValue(data);
-              }
-
-            }
-
-          }
-
-        }
+        int timeout = (System.Int32) this.Timeout.GetValue(data);
 
 
         if (this.IsDebugEnabled)
         {
-          this.LogDebug(data, "Timeout = " + _Timeout1.ToString());
+          this.LogDebug(data, "Timeout = " + timeout.ToString());
         }
 
 
@@ -351,8 +327,8 @@ namespace MyServiceDynamicService {
         // create proxy
           var proxy = (MyService)ProxyFactory.GetProxy(typeof(MyService), proxyToken);
 
-        proxy.Url = _Url;
-        proxy.Timeout = _Timeout1;
+        proxy.Url = url;
+        proxy.Timeout = timeout;
 
 
 

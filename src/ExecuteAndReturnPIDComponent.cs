@@ -323,7 +323,7 @@ namespace MyServiceDynamicService {
       this._Timeout = (VariableOrValueDataType) stream.GetValue("_Timeout", typeof (VariableOrValueDataType));
       // Settings read under ContainsValue keep their field defaults when loading workflows stored
       // before the key was written.
-      if (stream.ContainsValue("_canReturnNull")) this._canReturnNull = (bool) stream.GetBoolean("_canReturnNull");
+      if (stream.ContainsValue("_canReturnNull")) this._canReturnNull = stream.GetBoolean("_canReturnNull");
       this._Result = (string) stream.GetValue("_Result", typeof (string));
 
           // The parameter keys come from nameof, so renaming the fields changes the stored key
@@ -337,11 +337,11 @@ namespace MyServiceDynamicService {
               this._v_betreff = (VariableOrValueDataType)stream.GetValue(nameof(_v_betreff), typeof(VariableOrValueDataType));
           }
 
-      if (stream.ContainsValue("StoreName")) this._StoreName = (System.Security.Cryptography.X509Certificates.StoreName) stream.GetValue<System.Security.Cryptography.X509Certificates.StoreName>("StoreName");
-      if (stream.ContainsValue("StoreLocation")) this._StoreLocation = (System.Security.Cryptography.X509Certificates.StoreLocation) stream.GetValue<System.Security.Cryptography.X509Certificates.StoreLocation>("StoreLocation");
-      if (stream.ContainsValue("FindType")) this._FindType = (System.Security.Cryptography.X509Certificates.X509FindType) stream.GetValue<System.Security.Cryptography.X509Certificates.X509FindType>("FindType");
-      if (stream.ContainsValue("FindValue")) this._FindValue = (VariableOrValueDataType) stream.GetValue<VariableOrValueDataType>("FindValue");
-      if (stream.ContainsValue("useClientCertificate")) this.useClientCertificate = (bool) stream.GetBoolean("useClientCertificate");
+      if (stream.ContainsValue("StoreName")) this._StoreName = stream.GetValue<System.Security.Cryptography.X509Certificates.StoreName>("StoreName");
+      if (stream.ContainsValue("StoreLocation")) this._StoreLocation = stream.GetValue<System.Security.Cryptography.X509Certificates.StoreLocation>("StoreLocation");
+      if (stream.ContainsValue("FindType")) this._FindType = stream.GetValue<System.Security.Cryptography.X509Certificates.X509FindType>("FindType");
+      if (stream.ContainsValue("FindValue")) this._FindValue = stream.GetValue<VariableOrValueDataType>("FindValue");
+      if (stream.ContainsValue("useClientCertificate")) this.useClientCertificate = stream.GetBoolean("useClientCertificate");
       if (stream.ContainsValue("_securityToken")) this._securityToken = (VariableOrValueDataType) stream.GetValue("_securityToken", typeof (VariableOrValueDataType));
     }
 
@@ -371,21 +371,8 @@ namespace MyServiceDynamicService {
       {
         // The subject is always read from the component, even in Ignore mode, and is only
         // discarded further down.
-        string v_betreff = null;
-        {
-          {
-            {
-              {
-                v_betreff = (string) this.v_betreff.GetValue(data);
-              }
+        string v_betreff = (string) this.v_betreff.GetValue(data);
 
-            }
-
-          }
-
-        }
-
-{
                         // In Ignore mode the subject is reset to null before the call; the
                         // value-type branch can never run for string.
                         if (Usage_Input_v_betreff != WebParamUsageType.Ignore)
@@ -410,25 +397,23 @@ namespace MyServiceDynamicService {
                         {
                             v_betreff = default(string);
                         }
-                    }
 
 
 
 
-        string _Url = (string) this.Url.GetValue(data);
+        string url = (string) this.Url.GetValue(data);
         if (this.IsDebugEnabled)
         {
-          this.LogDebug(data, $"Url = " + _Url);
+          this.LogDebug(data, "Url = " + url);
         }
 
 
 
 
-        int _Timeout1 = default(System.Int32);
-        _Timeout1 = (System.Int32) this.Timeout.GetValue(data);
+        int timeout = (System.Int32) this.Timeout.GetValue(data);
         if (this.IsDebugEnabled)
         {
-          this.LogDebug(data, "Timeout = " + _Timeout1.ToString());
+          this.LogDebug(data, "Timeout = " + timeout.ToString());
         }
 
 
@@ -439,8 +424,8 @@ namespace MyServiceDynamicService {
         // create proxy
           var proxy = (MyService)ProxyFactory.GetProxy(typeof(MyService), proxyToken);
 
-        proxy.Url = _Url;
-        proxy.Timeout = _Timeout1;
+        proxy.Url = url;
+        proxy.Timeout = timeout;
 
 
 

@@ -284,8 +284,6 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 			try
 			{
 				// Extract values
-				object defaultNull = null;
-				
                 string v_betreff = (string)this.v_betreff.GetValue(data);
                 // For Ignore usage the configured value is replaced with null before the call. A
                 // value-type parameter could not hold null, which is why that case throws.
@@ -307,7 +305,7 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
                 {
                     //WebParamUsageType.Ignore
                     if (typeof(string).IsValueType) throw new Exception("ValueType webparam cannot be ignored");
-                    v_betreff = (string)defaultNull;
+                    v_betreff = null;
                 }
                 string url = (string)Url.GetValue(data);
                 if (IsDebugEnabled)
@@ -322,15 +320,14 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 
 				//setup proxy object and send request
 				ProxySecurityToken securityToken= null;
-				// With no token configured, null is passed to the proxy factory; the "as" cast
-				// also yields null if the token does not implement IProxySecurityProvider.
+				// With no token configured, null is passed to the proxy factory.
 				if(this._securityToken.IsFilledIn())
 				{
 					securityToken = (ProxySecurityToken)this._securityToken.GetValue(data);
 				}
 				// The URL and timeout must be set on the proxy before Execute. The timeout is in
 				// milliseconds, so the default 30000 gives up after 30 seconds.
-				MyService service =(MyService)ProxyFactory.GetProxy(typeof(MyService), securityToken as IProxySecurityProvider);
+				MyService service =(MyService)ProxyFactory.GetProxy(typeof(MyService), securityToken);
 				service.Url = url;
 				service.Timeout =timeout;
                 if (useClientCertificate)
@@ -350,12 +347,12 @@ Url.DefaultValue = "http://webservice.example/email_modul_2/MyService.asmx";
 					}
 				}
 
-				String _ExecuteComponentResult = service.Execute(v_betreff);
+				String trackingId = service.Execute(v_betreff);
 
 				// Send result(s) to outputs
-                if (_ExecuteComponentResult != null)
+                if (trackingId != null)
                 {
-                    data[Result] = _ExecuteComponentResult;
+                    data[Result] = trackingId;
                 }
                 else
                 {

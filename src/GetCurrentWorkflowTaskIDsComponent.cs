@@ -223,7 +223,7 @@ namespace MyServiceDynamicService {
         protected override LogicBase.Framework.InvalidReason[] RunValidation() {
             LogicBase.Framework.InvalidReasonsList reasons = new LogicBase.Framework.InvalidReasonsList();
             if (((this.useClientCertificate == true) 
-                        && ((((object)(this._FindValue) == null) 
+                        && (((this._FindValue == null) 
                                     || (this._FindValue.IsFilledIn() == false))))) {
                 reasons.Add(
                     new LogicBase.Framework.InvalidReason(this, "Client Certificate not set", LogicBase.Framework.BreakLevel.Error, 
@@ -319,7 +319,6 @@ namespace MyServiceDynamicService {
 
         public override void Run(LogicBase.Core.Data.IData data) {
             try {
-                object workflowTrackingId_NOT_USED = null;
                 string workflowTrackingId = ((string)(this.workflowTrackingId.GetValue(data)));
                 // Only Ignore discards the configured value. Every other usage sends
                 // what was evaluated from the data, even when that is null.
@@ -345,7 +344,7 @@ namespace MyServiceDynamicService {
                     if ((typeof(string).IsValueType == true)) {
                         throw new Exception("ValueType webparam cannot be ignored");
                     }
-                    workflowTrackingId = ((string)(workflowTrackingId_NOT_USED));
+                    workflowTrackingId = null;
                 }
                 string url = ((string)(this.Url.GetValue(data)));
                 if ((this.IsDebugEnabled == true)) {

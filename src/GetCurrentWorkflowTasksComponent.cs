@@ -350,11 +350,10 @@ namespace MyServiceDynamicService
                 }
                 #endregion
 
-                MyService service;
                 // The proxy comes from ProxyFactory rather than from a constructor, so that the
                 // security token is applied to it. Url and Timeout are assigned afterwards and
                 // override whatever the factory set.
-                service = (MyService)LogicBase.Core.Utilities.ProxyFactory.GetProxy(typeof(MyService), securityToken);
+                MyService service = (MyService)LogicBase.Core.Utilities.ProxyFactory.GetProxy(typeof(MyService), securityToken);
                 service.Url = url;
                 // Timeout is in milliseconds, as used by the ASMX client proxy. The default of
                 // 30000 gives a 30 second limit.

@@ -98,12 +98,12 @@ namespace MyServiceDynamicService {
 		public override string ToString() {
 			Type myType = this.GetType();
 			if (myType.GetCustomAttributes(typeof(CustomToStringAttribute), true).Length > 0) {
-				string reval = "Type: " + myType.Name;
+				string text = "Type: " + myType.Name;
 				foreach (PropertyInfo pi in myType.GetProperties()) {
 					if (pi.GetCustomAttributes(typeof(IncludeInToStringAttribute), true).Length > 0)
-						reval += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
+						text += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
 				}
-				return reval;
+				return text;
 			} else 
 				return base.ToString();
 		}
@@ -193,12 +193,12 @@ namespace MyServiceDynamicService {
 		public override string ToString() {
 			Type myType = this.GetType();
 			if (myType.GetCustomAttributes(typeof(CustomToStringAttribute), true).Length > 0) {
-				string reval = "Type: " + myType.Name;
+				string text = "Type: " + myType.Name;
 				foreach (PropertyInfo pi in myType.GetProperties()) {
 					if (pi.GetCustomAttributes(typeof(IncludeInToStringAttribute), true).Length > 0)
-						reval += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
+						text += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
 				}
-				return reval;
+				return text;
 			} else 
 				return base.ToString();
 		}
@@ -288,12 +288,12 @@ namespace MyServiceDynamicService {
 		public override string ToString() {
 			Type myType = this.GetType();
 			if (myType.GetCustomAttributes(typeof(CustomToStringAttribute), true).Length > 0) {
-				string reval = "Type: " + myType.Name;
+				string text = "Type: " + myType.Name;
 				foreach (PropertyInfo pi in myType.GetProperties()) {
 					if (pi.GetCustomAttributes(typeof(IncludeInToStringAttribute), true).Length > 0)
-						reval += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
+						text += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
 				}
-				return reval;
+				return text;
 			} else 
 				return base.ToString();
 		}
@@ -458,12 +458,12 @@ namespace MyServiceDynamicService {
 		public override string ToString() {
 			Type myType = this.GetType();
 			if (myType.GetCustomAttributes(typeof(CustomToStringAttribute), true).Length > 0) {
-				string reval = "Type: " + myType.Name;
+				string text = "Type: " + myType.Name;
 				foreach (PropertyInfo pi in myType.GetProperties()) {
 					if (pi.GetCustomAttributes(typeof(IncludeInToStringAttribute), true).Length > 0)
-						reval += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
+						text += System.Environment.NewLine + pi.Name + ": " +  pi.GetValue(this, null);
 				}
-				return reval;
+				return text;
 			} else 
 				return base.ToString();
 		}

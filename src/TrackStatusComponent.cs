@@ -62,7 +62,7 @@ namespace MyServiceDynamicService
             }
             // The default timeout is 30000 ms, which is 30 seconds. The value is stored as a
             // variable-or-value holder, so a process variable can supply it at runtime.
-            private VariableOrValueDataType _Timeout = new VariableOrValueDataType(typeof(int), ((object)(30000)));
+            private VariableOrValueDataType _Timeout = new VariableOrValueDataType(typeof(int), 30000);
             
             /// <summary>
             /// Usage for workflowTrackingId
@@ -357,15 +357,15 @@ namespace MyServiceDynamicService
                    this._workflowTrackingId = ((LogicBase.Core.Data.DataTypes.VariableOrValueDataType)(stream.GetValue("_workflowTrackingId", typeof(LogicBase.Core.Data.DataTypes.VariableOrValueDataType))));
                 }
                 
-                if (stream.ContainsValue("StoreName")) { this._StoreName = ((StoreName)(stream.GetValue<StoreName>("StoreName"))); }
+                if (stream.ContainsValue("StoreName")) { this._StoreName = stream.GetValue<StoreName>("StoreName"); }
                 
-                if (stream.ContainsValue("StoreLocation")) { this._StoreLocation = ((StoreLocation)(stream.GetValue<StoreLocation>("StoreLocation"))); }
+                if (stream.ContainsValue("StoreLocation")) { this._StoreLocation = stream.GetValue<StoreLocation>("StoreLocation"); }
                 
-                if (stream.ContainsValue("FindType")) { this._FindType = ((X509FindType)(stream.GetValue<X509FindType>("FindType"))); }
+                if (stream.ContainsValue("FindType")) { this._FindType = stream.GetValue<X509FindType>("FindType"); }
                 
-                if (stream.ContainsValue("FindValue")) { this._FindValue = ((LogicBase.Core.Data.DataTypes.VariableOrValueDataType)(stream.GetValue<LogicBase.Core.Data.DataTypes.VariableOrValueDataType>("FindValue"))); }
+                if (stream.ContainsValue("FindValue")) { this._FindValue = stream.GetValue<LogicBase.Core.Data.DataTypes.VariableOrValueDataType>("FindValue"); }
                 
-                if (stream.ContainsValue("useClientCertificate")) { this.useClientCertificate = ((bool)(stream.GetBoolean("useClientCertificate"))); }
+                if (stream.ContainsValue("useClientCertificate")) { this.useClientCertificate = stream.GetBoolean("useClientCertificate"); }
                 
                 if (stream.ContainsValue("_securityToken"))
                 {
@@ -378,7 +378,7 @@ namespace MyServiceDynamicService
                 List<DataDefinition> dataDefinitionList = new List<DataDefinition>();
                 // Without a result variable name, no output is declared, so later steps see no
                 // WorkStatus variable. Run would still write under the null or empty key.
-                if ((((object)(this.Result)) != null) 
+                if ((this.Result != null) 
                             && (this.Result != ""))
                 {
                     // The last argument marks the declared output as possibly null when
